@@ -43,10 +43,10 @@ namespace MultiLayerCorrectionFileOperate
             _Second += xdatenow.Minute * _Minute;
             _Second += xdatenow.Hour * _Hour;
             _Second += (xdatenow.Day - 1) * _Day;
-            if (DateTime.IsLeapYear(xdatenow.Year))
+            if (DateTime.IsLeapYear(xdatenow.Year) && xdatenow.Month > 2)
             {
                 // months holds the days before each month in a common year; in a leap year one
-                // extra day is added for every month, January and February included.
+                // extra day is added for the months after February.
                 _Second += (months[xdatenow.Month - 1] + 1) * _Day;
             }
             else
@@ -1027,9 +1027,9 @@ namespace MultiLayerCorrectionFileOperate
         /// </summary>
         public static void JsonHandle(string jsonStr, ref Lazy<Dictionary<string, string>> tmpDic)
         {
-            // Split on every comma and the first colon, so values holding commas or nested objects
-            // are cut apart; braces stay in the first and last keys.
-            string[] items = jsonStr.Split(',');
+            // The enclosing braces are dropped, then the text is split on every comma and the first
+            // colon, so values holding commas or nested objects are cut apart.
+            string[] items = jsonStr.TrimStart('{').TrimEnd('}').Split(',');
             for (int i = 0; i < items.Length; i++)
             {
                 string key = items[i].Split(':')[0].Replace("\"", "");

@@ -18,21 +18,4 @@ namespace MultiLayerCorrectionFileOperate
         public Byte[] GrayIntervalList;
         public PixelArea2 PixelArea;
     }
-
-    public static class Helper
-    {
-        /// <summary>
-        /// Joins the bytes as decimal values, each with a leading space, and passes the single
-        /// resulting string to action; an empty array gives "".
-        /// </summary>
-        public static void Print(byte[] arr, Action<string> action)
-        {
-            string s = "";
-            for(int i=0;i<arr.Length;i++)
-            {
-                s += " " + arr[i];
-            }
-            action(s);
-        }
-    }
 }
