@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using MultiLayerCorrectionFileOperate;
 using Xunit;
 
@@ -209,7 +209,7 @@ namespace MultiLayerCorrectionFileOperate.Tests
         }
 
         [Fact]
-        public async Task PostJson()
+        public void PostJson()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -221,7 +221,8 @@ namespace MultiLayerCorrectionFileOperate.Tests
             {
                 listener.Prefixes.Add(url);
                 listener.Start();
-                Task server = Task.Run(() =>
+                // A thread of its own: a blocked pool thread would slow the request's own async work.
+                Thread server = new Thread(() =>
                 {
                     HttpListenerContext context = listener.GetContext();
                     string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
@@ -229,8 +230,9 @@ namespace MultiLayerCorrectionFileOperate.Tests
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 });
+                server.Start();
                 Assert.Equal("application/json {\"a\":\"中\"}", Helper.PostRequest("{\"a\":\"中\"}", url));
-                await server;
+                server.Join();
             }
         }
     }
