@@ -153,7 +153,11 @@ namespace MultiLayerCorrectionFileOperate
 
             try
             {
-                openDataBase(C_DB_PASSWORD, dirPath);
+                bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bbbb)
+                {
+                    return (int)FileOperateResult.OpenDataBaseFail;
+                }
                 //get screen info
                 int screenWidth = 0;
                 int screenHeight = 0;
@@ -167,9 +171,8 @@ namespace MultiLayerCorrectionFileOperate
                     return (int)FileOperateResult.CoefTypeError;
                 }
 
-                // Checks only the region size against the screen, not its offset: a region
-                // starting at x = 100 with width equal to the screen width passes this check.
-                if (width > screenWidth || height > screenHeight)
+                // The region's far edge, offset plus size, must lie on the screen.
+                if (startX + width > screenWidth || startY + height > screenHeight)
                     return (int)FileOperateResult.OutOfResolutionRange;
 
                 int dataLen = 0;
@@ -242,6 +245,10 @@ namespace MultiLayerCorrectionFileOperate
             try
             {
                 bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bbbb)
+                {
+                    return (int)FileOperateResult.OpenDataBaseFail;
+                }
 
                 //get screen info
                 int screenWidth = 0;
@@ -256,7 +263,7 @@ namespace MultiLayerCorrectionFileOperate
                     return (int)FileOperateResult.CoefTypeError;
                 }
 
-                if (width > screenWidth || height > screenHeight)
+                if (startX + width > screenWidth || startY + height > screenHeight)
                     return (int)FileOperateResult.OutOfResolutionRange;
 
                 int dataLen = 0, grayDataLen=0, grayIntervalLen = 0;
@@ -269,6 +276,8 @@ namespace MultiLayerCorrectionFileOperate
                 int pixEndRow = (int)(startY + height - 1);
 
                 int iRet = readMultiLayerCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrArrayData, ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListptr, ref grayIntervalLen);
+                // A failed read hands back no buffers, so its code is returned as it is.
+                if (iRet != 0) return iRet;
                 
                 coefArrayMultiCorrectionBright = new Byte[dataLen];
                 Marshal.Copy(ptrArrayData, coefArrayMultiCorrectionBright, 0, dataLen);
@@ -290,6 +299,7 @@ namespace MultiLayerCorrectionFileOperate
                 if (iRet == 0)
                 {
                     iRet = readCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrGrayArrayData, ref dataLen);
+                    if (iRet != 0) return iRet;
                     coefArrayCommonCorrection = new Int16[dataLen / 2];
                     Marshal.Copy(ptrGrayArrayData, coefArrayCommonCorrection, 0, dataLen / 2);
                     Marshal.FreeHGlobal(ptrGrayArrayData);
@@ -358,7 +368,7 @@ namespace MultiLayerCorrectionFileOperate
                 int dbType = 0;
                 readScreenInfo(ref screenWidth, ref screenHeight, ref cabinetNum, ref dbType);
 
-                if ((endPixCol - begPixCol + 1) > screenWidth || (endPixRow - begPixRow + 1) > screenHeight)
+                if ((endPixCol + 1) > screenWidth || (endPixRow + 1) > screenHeight)
                     return (int)FileOperateResult.OutOfResolutionRange;
 
                 if (coefs != null && coefs.Length > 0 && layerList != null && layerList.Length > 0)
@@ -405,7 +415,7 @@ namespace MultiLayerCorrectionFileOperate
                 int dbType = 0;
                 readScreenInfo(ref screenWidth, ref screenHeight, ref cabinetNum, ref dbType);
 
-                if ((endPixCol - begPixCol + 1) > screenWidth || (endPixRow - begPixRow + 1) > screenHeight)
+                if ((endPixCol + 1) > screenWidth || (endPixRow + 1) > screenHeight)
                     return (int)FileOperateResult.OutOfResolutionRange;
 
                 if (arrayData != null && arrayData.Length > 0)
@@ -474,6 +484,8 @@ namespace MultiLayerCorrectionFileOperate
                 int pixEndRow = (int)(startY + height - 1);
 
                 int iRet = readCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrArrayData, ref dataLen);
+                // A failed read hands back no buffer, so its code is returned as it is.
+                if (iRet != 0) return iRet;
                 coefArrayCommonCorrection = new Int16[dataLen / 2];
                 Marshal.Copy(ptrArrayData, coefArrayCommonCorrection, 0, dataLen / 2);
                 Marshal.FreeHGlobal(ptrArrayData);
@@ -506,6 +518,7 @@ namespace MultiLayerCorrectionFileOperate
                 int pixEndRow = (int)(startY + height - 1);
 
                 int iRet = readCabinetCoefficients(cabinetName, ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrArrayData, ref dataLen, ref coefType);
+                if (iRet != 0) return iRet;
                 coefArrayCommonCorrection = new Int16[dataLen / 2];
                 Marshal.Copy(ptrArrayData, coefArrayCommonCorrection, 0, dataLen / 2);
                 Marshal.FreeHGlobal(ptrArrayData);
@@ -521,8 +534,8 @@ namespace MultiLayerCorrectionFileOperate
         }
 
         /// <summary>
-        /// Needs a database already opened with OpenDataBase. The buffers are copied whatever the
-        /// native return code is.
+        /// Needs a database already opened with OpenDataBase. The buffers are copied only when the
+        /// native read returns 0; otherwise its code is returned and the outputs stay null.
         /// </summary>
         public int ReadMultiLayerCoefsFromFile(long startX, long startY, long width, long height, out int[] grayScaleList, out byte[] grayIntervalList, out byte[] coefArrayMultiCorrectionBright)
         {
@@ -544,6 +557,7 @@ namespace MultiLayerCorrectionFileOperate
 
                 int iRet = readMultiLayerCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrGrayArrayData, 
                     ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListptr, ref grayIntervalLen);
+                if (iRet != 0) return iRet;
 
                 coefArrayMultiCorrectionBright = new byte[dataLen];
                 Marshal.Copy(ptrGrayArrayData, coefArrayMultiCorrectionBright, 0, dataLen);

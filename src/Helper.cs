@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Collections;
+using System.Threading.Tasks;
 using Lx.CSharp.Common.Log;
 namespace MultiLayerCorrectionFileOperate
 {
@@ -29,10 +30,10 @@ namespace MultiLayerCorrectionFileOperate
         {
             // Computes seconds from 1970-01-01 00:00:00 using the date fields as given; the Kind
             // of the DateTime and the time zone are not considered.
-            Int32 _Second = 0;                                      //秒
+            Int64 _Second = 0;                                      //秒
             Int32 _Minute = 60;                                     //分
             Int32 _Hour = 3600;                                     //时
-            Int32 _Day = 86400;                                     //天
+            Int64 _Day = 86400;                                     //天
             Int32 _XLinux = 1970;                                   //字典值
             Int32[] months = new Int32[12] { 0, 31, 59, 90,         //平年月份天数
                 120, 151, 181, 212, 243, 273, 304, 334 };         //平年月份天数
@@ -66,8 +67,8 @@ namespace MultiLayerCorrectionFileOperate
             _Second += ((_XNumber - _LeapYearCnt) * years[0] +
                 _LeapYearCnt * years[1]) * _Day;
 
-            // _Second is Int32, so any date from 2038-01-19 03:14:08 on overflows before this
-            // conversion; a date before 1970 gives a negative value and Convert.ToUInt32 throws.
+            // _Second is Int64, so dates up to 2106-02-07 06:28:15 fit the UInt32 result; a later
+            // date, or one before 1970, is out of its range and Convert.ToUInt32 throws.
             return Convert.ToUInt32(_Second);
         }
         //4个uint8_t类型的数组组成一个uint32_t，使用小端模式
@@ -124,12 +125,11 @@ namespace MultiLayerCorrectionFileOperate
             // 365-day years, so they line up with offsetYear and not with calendar years.
             offsetDate = (Value % (365 * 24 * 60 * 60) / 24 / 60 / 60);
             int Years = 0;//闰年
-            // Only i % 4 is tested, so century years like 2100 are counted as leap years, unlike
-            // DateTime.IsLeapYear used in xDateSeconds.
+            // DateTime.IsLeapYear, as in xDateSeconds, so century years like 2100 are not counted.
             for (int i = 1970; i < DateY; i++)
             {
                 //是闰年
-                if (i % 4 == 0)
+                if (DateTime.IsLeapYear(i))
                 { Years += 1; }
             }
 
@@ -346,8 +346,7 @@ namespace MultiLayerCorrectionFileOperate
             try
             {
                 // Except with DataRowComparer compares column values, and it also removes
-                // duplicates, so tables with the same row count but different repeat counts of one
-                // row can still compare equal.
+                // duplicates, so the repeat count of each row of dtOne is compared with dtTwo's too.
                 var exceptRows1 = (from table in dtOne.AsEnumerable()
                                    select table).Except(from table in dtTwo.AsEnumerable()
                     select table, DataRowComparer.Default);
@@ -356,7 +355,9 @@ namespace MultiLayerCorrectionFileOperate
                                    select table).Except(from table in dtOne.AsEnumerable()
                                                         select table, DataRowComparer.Default);
 
-                bRet = (exceptRows1.Count() <= 0 && exceptRows2.Count() <= 0);
+                var rowsTwo = dtTwo.AsEnumerable().ToLookup(row => row, DataRowComparer.Default);
+                bRet = (exceptRows1.Count() <= 0 && exceptRows2.Count() <= 0)
+                    && dtOne.AsEnumerable().GroupBy(row => row, DataRowComparer.Default).All(rows => rows.Count() == rowsTwo[rows.Key].Count());
             }
             catch (Exception)
             {
@@ -440,9 +441,9 @@ namespace MultiLayerCorrectionFileOperate
                 }
                 catch (Exception)
                 {
-                    // An exception is reported as "same", so callers get true with empty result
-                    // tables.
-                    return true;
+                    // An exception, such as a key column missing from a table, is reported as
+                    // "different", as in the overload above.
+                    return false;
                 }
             }
 
@@ -581,15 +582,15 @@ namespace MultiLayerCorrectionFileOperate
             Process p = new Process();
             p.StartInfo = start;
 
-            // Output is read only after the process exits; a child writing more than the pipe
-            // buffer blocks on the write while this waits, so neither finishes.
+            // Output is read to its end before waiting, so a child writing more than the pipe
+            // buffer is not left blocked on the write.
             if (p.Start())
             {
-                //无限期等待进程 p 退出。
-                p.WaitForExit();
-
                 //p.StandardOutput 读取外部程序的输出信息，并将其保存在outPut里
                 outPut = p.StandardOutput.ReadToEnd();
+
+                //无限期等待进程 p 退出。
+                p.WaitForExit();
             }
 
             if (p != null) 
@@ -621,10 +622,10 @@ namespace MultiLayerCorrectionFileOperate
             p.StartInfo = start;
             if (p.Start())
             {
-                //无限期等待进程 p 退出。
-                p.WaitForExit();
                 //p.StandardOutput 读取外部程序的输出信息，并将其保存在outPut里
                 outPut = p.StandardOutput.ReadToEnd();
+                //无限期等待进程 p 退出。
+                p.WaitForExit();
             }
             if (p != null) p.Close();
             return outPut;
@@ -840,9 +841,9 @@ namespace MultiLayerCorrectionFileOperate
                     {
                         if (row[i] != DBNull.Value)
                         {
-                            // Every value is set as its string form, so only string properties can
-                            // take it; others throw.
-                            tmpp.SetValue(model, row[i].ToString(), null);
+                            // A string property takes the value's string form; any other takes the
+                            // value as read, as in the DataRow overload above.
+                            tmpp.SetValue(model, tmpp.PropertyType == typeof(string) ? row[i].ToString() : row[i], null);
                         }
                     }
                 }
@@ -854,7 +855,8 @@ namespace MultiLayerCorrectionFileOperate
         {
             var props = typeof(T).GetProperties();
             var dt = new DataTable();
-            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, p.PropertyType)).ToArray());
+            // DataColumn takes no Nullable<T>, so a nullable property gets a column of T.
+            dt.Columns.AddRange(props.Select(p => new DataColumn(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)).ToArray());
             // Count and ElementAt re-enumerate the collection for each row, so a lazy sequence is
             // run once per element.
             if (collection.Count() > 0)
@@ -1163,13 +1165,16 @@ namespace MultiLayerCorrectionFileOperate
             p.StartInfo = start;
             if (p.Start())
             {
-                // After 10 seconds the string "false" is returned and the process is left running
-                // and not closed.
+                // Output is read while waiting, so a large output does not block the child. After
+                // 10 seconds the process is killed and closed, and the string "false" is returned.
+                Task<string> reading = p.StandardOutput.ReadToEndAsync();
                 if (!p.WaitForExit(10000))
                 {
+                    p.Kill();
+                    p.Close();
                     return "false";
                 }
-                outPut = p.StandardOutput.ReadToEnd();
+                outPut = reading.Result;
             }
             if (p != null) p.Close();
             return outPut;
@@ -1188,8 +1193,8 @@ namespace MultiLayerCorrectionFileOperate
             p.StartInfo = start;
             if (p.Start())
             {
-                p.WaitForExit();
                 outPut = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
             }
             if (p != null) p.Close();
             return outPut;
@@ -1211,8 +1216,14 @@ namespace MultiLayerCorrectionFileOperate
             p.StartInfo = start;
             if (p.Start())
             {
-                if (!p.WaitForExit(10000)) return "false";
-                outPut = p.StandardOutput.ReadToEnd();
+                Task<string> reading = p.StandardOutput.ReadToEndAsync();
+                if (!p.WaitForExit(10000))
+                {
+                    p.Kill();
+                    p.Close();
+                    return "false";
+                }
+                outPut = reading.Result;
             }
             if (p != null) p.Close();
             return outPut;
@@ -1302,10 +1313,10 @@ namespace MultiLayerCorrectionFileOperate
                 if (dt == null) return;
                 DataTable table = dt as DataTable;
                 if (table == null) return;
-                // The directory is found by removing "\" plus the last path part from filePath, so
-                // a path without a backslash leaves filePath itself as the directory.
-                string dirPath = filePath.Replace("\\" + filePath.Split('\\').Last(), "");
-                if (!Directory.Exists(dirPath))
+                // The directory is what stands before the last "\"; a path without a backslash has
+                // none to create.
+                string dirPath = filePath.Substring(0, Math.Max(filePath.LastIndexOf('\\'), 0));
+                if (dirPath.Length > 0 && !Directory.Exists(dirPath))
                     Directory.CreateDirectory(dirPath);
                 // A copy is written so that the caller's table is not renamed; WriteXml needs a
                 // table name, which is why an empty one is set to "Table".

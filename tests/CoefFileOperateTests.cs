@@ -116,7 +116,7 @@ namespace MultiLayerCorrectionFileOperate.Tests
             Assert.Equal((int)FileOperateResult.OpenDataBaseFail, _store.WriteMultiLayerCoefChroma(NewPath(), 0, 0, 0, 0, Chroma(1, 0)));
             Assert.Equal((int)FileOperateResult.OutOfResolutionRange, _store.WriteMultiLayerCoefChroma(path, 0, 0, Width, Height - 1, Chroma((Width + 1) * Height, 0)));
             Assert.Equal((int)FileOperateResult.WriteWriteCoefFail, _store.WriteMultiLayerCoefChroma(path, 0, 0, 1, 0, Chroma(1, 0)));
-            Assert.Equal((int)FileOperateResult.WriteWriteCoefFail, _store.WriteMultiLayerCoefChroma(path, 1, 0, Width, 0, Chroma(Width, 0)));
+            Assert.Equal((int)FileOperateResult.OutOfResolutionRange, _store.WriteMultiLayerCoefChroma(path, 1, 0, Width, 0, Chroma(Width, 0)));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using MultiLayerCorrectionFileOperate;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace MultiLayerCorrectionFileOperate.Tests
     {
         public int Id { get; set; }
         public string Name { get; set; }
+        public int? Score { get; set; }
     }
 
     public class HelperTests
@@ -117,17 +119,20 @@ namespace MultiLayerCorrectionFileOperate.Tests
             Assert.True(Helper.CompareTable(one, one.Copy(), out dtNew, out dtUpdate, out dtDelete, new[] { "Id" }));
             Assert.False(Helper.CompareTable(null, two, out dtNew, out dtUpdate, out dtDelete, new[] { "Id" }));
             Assert.Same(two, dtNew);
+            Assert.False(Helper.CompareTable(one, two, out dtNew, out dtUpdate, out dtDelete, new[] { "Missing" }));
         }
 
         [Fact]
         public void TablesAndModels()
         {
-            List<Item> items = Enumerable.Range(1, 5).Select(i => new Item { Id = i, Name = "n" + i }).ToList();
+            List<Item> items = Enumerable.Range(1, 5).Select(i => new Item { Id = i, Name = "n" + i, Score = i % 2 == 0 ? i : (int?)null }).ToList();
             DataTable dt = Helper.ListToDataTable(items);
             Assert.Equal(typeof(int), dt.Columns["Id"].DataType);
+            Assert.Equal(typeof(int), dt.Columns["Score"].DataType);
 
             IList<Item> back = Helper.DataTableToList<Item>(dt);
             Assert.Equal(items.Select(i => i.Name), back.Select(i => i.Name));
+            Assert.Equal(items.Select(i => i.Score), back.Select(i => i.Score));
             Assert.Equal(3, ((Item)Helper.DataTableToList2<Item>(dt)[2]).Id);
             Assert.Equal("n4", Helper.DataRowToModel<Item>(dt.Rows[3]).Name);
 
@@ -154,6 +159,10 @@ namespace MultiLayerCorrectionFileOperate.Tests
             Assert.Equal(typeof(int), loaded.Columns["Id"].DataType);
             Assert.True(Helper.CompareTable(dt, loaded));
             Assert.Contains("<Name>b</Name>", Helper.ReadFile(path));
+
+            // A file name that is also the name of the folder holding it.
+            Helper.SaveTable(dir + "\\t\\t", dt);
+            Assert.True(Helper.CompareTable(dt, Helper.LoadTable(dir + "\\t\\t")));
 
             Assert.Null(Helper.LoadTable(dir + "\\missing.xml"));
             Assert.Equal(string.Empty, Helper.ReadFile(dir + "\\missing.xml"));
@@ -199,13 +208,24 @@ namespace MultiLayerCorrectionFileOperate.Tests
         }
 
         [Fact]
-        public void RunCommands()
+        public async Task RunCommands()
         {
             Assert.Equal("one\n", Helper.ExecCmd("echo one"));
             Assert.Equal("two\n", Helper.ExecCmd("echo two", true));
             Assert.Equal("three\n", Helper.ExecCmd2("echo three"));
             Assert.Equal("four\n", Helper.ExecCmd3("echo four"));
             Assert.Equal("five\n", Helper.ExecBatch("cmd.exe", "/C echo five"));
+
+            // More output than a pipe holds; each call is given 30 s, so a hang fails the test.
+            string many = string.Concat(Enumerable.Range(1, 20000).Select(i => i + "\n"));
+            Func<string>[] calls = { () => Helper.ExecCmd("seq 20000"), () => Helper.ExecCmd("seq 20000", true),
+                () => Helper.ExecCmd2("seq 20000"), () => Helper.ExecCmd3("seq 20000"), () => Helper.ExecBatch("cmd.exe", "/C seq 20000") };
+            foreach (Func<string> call in calls)
+            {
+                Task<string> run = Task.Run(call);
+                Assert.Same(run, await Task.WhenAny(run, Task.Delay(30000)));
+                Assert.Equal(many, await run);
+            }
         }
 
         [Fact]
