@@ -120,8 +120,8 @@ namespace MultiLayerCorrectionFileOperate
         {
             try
             {
-                bool aaa = openDataBase(C_DB_PASSWORD, dirPath);
-                if (!aaa) return aaa;
+                bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bRet) return bRet;
                 ploadLayer = getMultiLayerSize();
             }
             catch (Exception e)
@@ -153,8 +153,8 @@ namespace MultiLayerCorrectionFileOperate
 
             try
             {
-                bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
-                if (!bbbb)
+                bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bRet)
                 {
                     return (int)FileOperateResult.OpenDataBaseFail;
                 }
@@ -210,8 +210,8 @@ namespace MultiLayerCorrectionFileOperate
         /// </summary>
         public bool ReadScreenInfo(string dirPath, ref int screenWidth, ref int screenHeight)
         {
-            bool aabb = openDataBase(C_DB_PASSWORD, dirPath);
-            if (!aabb) return aabb;
+            bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+            if (!bRet) return bRet;
 
             //get screen info
             int cabinetNum = 0, dbType = 0;
@@ -234,7 +234,7 @@ namespace MultiLayerCorrectionFileOperate
         {
             IntPtr ptrGrayArrayData = IntPtr.Zero;
             IntPtr grayScaleListPtr = IntPtr.Zero;
-            IntPtr grayIntervalListptr = IntPtr.Zero;
+            IntPtr grayIntervalListPtr = IntPtr.Zero;
 
             IntPtr ptrArrayData = IntPtr.Zero;
             grayScaleList = null;
@@ -244,8 +244,8 @@ namespace MultiLayerCorrectionFileOperate
 
             try
             {
-                bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
-                if (!bbbb)
+                bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bRet)
                 {
                     return (int)FileOperateResult.OpenDataBaseFail;
                 }
@@ -275,15 +275,15 @@ namespace MultiLayerCorrectionFileOperate
                 // values.
                 int pixEndRow = (int)(startY + height - 1);
 
-                int iRet = readMultiLayerCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrArrayData, ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListptr, ref grayIntervalLen);
+                int iRet = readMultiLayerCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrGrayArrayData, ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListPtr, ref grayIntervalLen);
                 // A failed read hands back no buffers, so its code is returned as it is.
                 if (iRet != 0) return iRet;
                 
                 coefArrayMultiCorrectionBright = new Byte[dataLen];
-                Marshal.Copy(ptrArrayData, coefArrayMultiCorrectionBright, 0, dataLen);
-                Marshal.FreeHGlobal(ptrArrayData);
+                Marshal.Copy(ptrGrayArrayData, coefArrayMultiCorrectionBright, 0, dataLen);
+                Marshal.FreeHGlobal(ptrGrayArrayData);
 
-                Helper.Print(coefArrayMultiCorrectionBright, Lx.CSharp.Common.Log.TestLog.LogDebug);
+                Helper.Print(coefArrayMultiCorrectionBright, TestLog.LogDebug);
 
                 // grayDataLen is in bytes, with 4 bytes per int: 32 bytes give 8 entries.
                 grayScaleList = new Int32[grayDataLen / 4];
@@ -291,18 +291,18 @@ namespace MultiLayerCorrectionFileOperate
                 Marshal.FreeHGlobal(grayScaleListPtr);
 
                 grayIntervalList = new Byte[grayIntervalLen];
-                Marshal.Copy(grayIntervalListptr, grayIntervalList, 0, grayIntervalLen);
-                Marshal.FreeHGlobal(grayIntervalListptr);
+                Marshal.Copy(grayIntervalListPtr, grayIntervalList, 0, grayIntervalLen);
+                Marshal.FreeHGlobal(grayIntervalListPtr);
                 
                 // The common coefficients are read only when the multi-layer read returned 0. In
                 // that case the return value comes from the common read instead.
                 if (iRet == 0)
                 {
-                    iRet = readCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrGrayArrayData, ref dataLen);
+                    iRet = readCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrArrayData, ref dataLen);
                     if (iRet != 0) return iRet;
                     coefArrayCommonCorrection = new Int16[dataLen / 2];
-                    Marshal.Copy(ptrGrayArrayData, coefArrayCommonCorrection, 0, dataLen / 2);
-                    Marshal.FreeHGlobal(ptrGrayArrayData);
+                    Marshal.Copy(ptrArrayData, coefArrayCommonCorrection, 0, dataLen / 2);
+                    Marshal.FreeHGlobal(ptrArrayData);
                 }
                 return iRet;
             }
@@ -356,8 +356,8 @@ namespace MultiLayerCorrectionFileOperate
 
             try
             {
-                bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
-                if (!bbbb)
+                bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bRet)
                 {
                     return (int)FileOperateResult.OpenDataBaseFail;
                 }
@@ -403,8 +403,8 @@ namespace MultiLayerCorrectionFileOperate
 
             try
             {
-                bool bbbb = openDataBase(C_DB_PASSWORD, dirPath);
-                if (!bbbb)
+                bool bRet = openDataBase(C_DB_PASSWORD, dirPath);
+                if (!bRet)
                 {
                     return (int)FileOperateResult.OpenDataBaseFail;
                 }
@@ -448,9 +448,7 @@ namespace MultiLayerCorrectionFileOperate
         {
             try
             {
-                // GetHashCode on an int-backed enum returns its underlying value, so this returns
-                // 0 or -14.
-                return openDataBase(C_DB_PASSWORD, dirPath) ? FileOperateResult.Success.GetHashCode() : FileOperateResult.OpenDataBaseFail.GetHashCode();
+                return openDataBase(C_DB_PASSWORD, dirPath) ? (int)FileOperateResult.Success : (int)FileOperateResult.OpenDataBaseFail;
             }
             catch (Exception e)
             {
@@ -542,7 +540,7 @@ namespace MultiLayerCorrectionFileOperate
             //存储亮度多层校正系数
             IntPtr ptrGrayArrayData = IntPtr.Zero;
             IntPtr grayScaleListPtr = IntPtr.Zero;
-            IntPtr grayIntervalListptr = IntPtr.Zero;
+            IntPtr grayIntervalListPtr = IntPtr.Zero;
             grayScaleList = null;
             grayIntervalList = null;
             coefArrayMultiCorrectionBright = null;
@@ -556,21 +554,21 @@ namespace MultiLayerCorrectionFileOperate
                 int pixEndRow = (int)(startY + height - 1);
 
                 int iRet = readMultiLayerCoefficients(ref pixBegCol, ref pixBegRow, ref pixEndCol, ref pixEndRow, ref ptrGrayArrayData, 
-                    ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListptr, ref grayIntervalLen);
+                    ref dataLen, ref grayScaleListPtr, ref grayDataLen, ref grayIntervalListPtr, ref grayIntervalLen);
                 if (iRet != 0) return iRet;
 
                 coefArrayMultiCorrectionBright = new byte[dataLen];
                 Marshal.Copy(ptrGrayArrayData, coefArrayMultiCorrectionBright, 0, dataLen);
                 Marshal.FreeHGlobal(ptrGrayArrayData);
-                Helper.Print(coefArrayMultiCorrectionBright, Lx.CSharp.Common.Log.TestLog.LogDebug);
+                Helper.Print(coefArrayMultiCorrectionBright, TestLog.LogDebug);
 
                 grayScaleList = new Int32[grayDataLen / 4];
                 Marshal.Copy(grayScaleListPtr, grayScaleList, 0, grayDataLen / 4);
                 Marshal.FreeHGlobal(grayScaleListPtr);
 
                 grayIntervalList = new Byte[grayIntervalLen];
-                Marshal.Copy(grayIntervalListptr, grayIntervalList, 0, grayIntervalLen);
-                Marshal.FreeHGlobal(grayIntervalListptr);
+                Marshal.Copy(grayIntervalListPtr, grayIntervalList, 0, grayIntervalLen);
+                Marshal.FreeHGlobal(grayIntervalListPtr);
 
                 return iRet;
             }
@@ -648,15 +646,15 @@ namespace MultiLayerCorrectionFileOperate
             long beginX = 0;
             long beginY = 0;
             long screenWidth = 304;
-            long screenHeigth = 152;
+            long screenHeight = 152;
             OpenDataBase(dirPath);
             int iRet;
             short[] coefArrayCommonCorrection;
-            iRet = ReadCommonCoefsFromFile_Screen(beginX, beginY, screenWidth, screenHeigth, out coefArrayCommonCorrection);
+            iRet = ReadCommonCoefsFromFile_Screen(beginX, beginY, screenWidth, screenHeight, out coefArrayCommonCorrection);
             short[] coefArrayCommonCorrection2;
-            iRet = ReadCommonCoefsFromFile_Screen(200, 200, screenWidth/2, screenHeigth, out coefArrayCommonCorrection2);
+            iRet = ReadCommonCoefsFromFile_Screen(200, 200, screenWidth/2, screenHeight, out coefArrayCommonCorrection2);
             short[] coefArrayCommonCorrection3;
-            iRet = ReadCommonCoefsFromFile_Screen(400, 400, screenWidth/2, screenHeigth, out coefArrayCommonCorrection3);
+            iRet = ReadCommonCoefsFromFile_Screen(400, 400, screenWidth/2, screenHeight, out coefArrayCommonCorrection3);
             CloseDataBase();
         }
 
@@ -666,13 +664,13 @@ namespace MultiLayerCorrectionFileOperate
             long beginX = 0;
             long beginY = 0;
             long screenWidth = 304;
-            long screenHeigth = 152;
+            long screenHeight = 152;
             String cabinetName = "23";
             Int32 coefType = 0;
             OpenDataBase(dirPath);
             int iRet;
             short[] coefArrayCommonCorrection;
-            iRet = ReadCommonCoefsFromFile_Cabinet(beginX, beginY, screenWidth, screenHeigth, out coefArrayCommonCorrection, cabinetName, coefType);
+            iRet = ReadCommonCoefsFromFile_Cabinet(beginX, beginY, screenWidth, screenHeight, out coefArrayCommonCorrection, cabinetName, coefType);
             short[] coefArrayCommonCorrection2;
             iRet = ReadCommonCoefsFromFile_Cabinet(10, 15, 20, 30, out coefArrayCommonCorrection2, cabinetName, coefType);
             CloseDataBase();
