@@ -34,7 +34,7 @@ namespace MultiLayerCorrectionFileOperate
             Int32 _Minute = 60;                                     //分
             Int32 _Hour = 3600;                                     //时
             Int64 _Day = 86400;                                     //天
-            Int32 _XLinux = 1970;                                   //字典值
+            Int32 _EpochYear = 1970;                                //起始年
             Int32[] months = new Int32[12] { 0, 31, 59, 90,         //平年月份天数
                 120, 151, 181, 212, 243, 273, 304, 334 };         //平年月份天数
             Int32[] years = new Int32[2] { 365, 366 };              //平年和闰年的总天数
@@ -54,17 +54,17 @@ namespace MultiLayerCorrectionFileOperate
             {
                 _Second += months[xdatenow.Month - 1] * _Day;
             }
-            Int32 _XNumber = xdatenow.Year - _XLinux;
-            for (Int32 i = 0; i < _XNumber; i++)
+            Int32 _YearCount = xdatenow.Year - _EpochYear;
+            for (Int32 i = 0; i < _YearCount; i++)
             {
-                if (DateTime.IsLeapYear(_XLinux + i))
+                if (DateTime.IsLeapYear(_EpochYear + i))
                 {
                     _LeapYearCnt++;
                 }
             }
             // Whole years since 1970 add 365 or 366 days each. Example: 1971-01-01 00:00:00 gives
             // 365*86400 = 31536000.
-            _Second += ((_XNumber - _LeapYearCnt) * years[0] +
+            _Second += ((_YearCount - _LeapYearCnt) * years[0] +
                 _LeapYearCnt * years[1]) * _Day;
 
             // _Second is Int64, so dates up to 2106-02-07 06:28:15 fit the UInt32 result; a later
@@ -115,22 +115,22 @@ namespace MultiLayerCorrectionFileOperate
             Int64 offsetMinute = 0;
             Int64 offsetSecond = 0;
 
-            // The year count divides by 365 days, so leap days are not counted here; the Years
-            // loop below subtracts one day per year divisible by 4 between 1970 and the computed
-            // year. Example: 86400*366 gives offsetYear 1, offsetDate 1, Years 1, so 1971-01-01.
+            // The year count divides by 365 days, so leap days are not counted here; the leapYears
+            // loop below subtracts one day per leap year between 1970 and the computed year.
+            // Example: 86400*366 gives offsetYear 1, offsetDate 1, leapYears 0, so 1971-01-02.
             offsetYear = (Value / 365 / 24 / 60 / 60);
             DateY += offsetYear;
 
             // Day, hour, minute and second offsets are all taken from the remainder after whole
             // 365-day years, so they line up with offsetYear and not with calendar years.
             offsetDate = (Value % (365 * 24 * 60 * 60) / 24 / 60 / 60);
-            int Years = 0;//闰年
+            int leapYears = 0;//闰年
             // DateTime.IsLeapYear, as in xDateSeconds, so century years like 2100 are not counted.
             for (int i = 1970; i < DateY; i++)
             {
                 //是闰年
                 if (DateTime.IsLeapYear(i))
-                { Years += 1; }
+                { leapYears += 1; }
             }
 
 
@@ -146,7 +146,7 @@ namespace MultiLayerCorrectionFileOperate
             // AddDays can take a negative number here, when the leap days counted exceed the days
             // left over in the 365-day year, and that moves the result back into the previous
             // year.
-            DateTime dt2 = dt.AddDays(offsetDate - Years);
+            DateTime dt2 = dt.AddDays(offsetDate - leapYears);
             return dt2;
         }
 
@@ -158,19 +158,19 @@ namespace MultiLayerCorrectionFileOperate
         {
             try
             {
-                string _hostName = "？";
+                string _ipAddress = "？";
                 // Returns the first IPv4 address in the order DNS lists them; "？" is returned when
                 // there is none and an empty string when the lookup throws.
                 IPHostEntry localHost = Dns.GetHostEntry(Dns.GetHostName());
                 foreach (IPAddress _ipAddr in localHost.AddressList)
                 {
-                    if (_ipAddr.AddressFamily.ToString() == "InterNetwork")
+                    if (_ipAddr.AddressFamily == AddressFamily.InterNetwork)
                     {
-                        _hostName = _ipAddr.ToString();
+                        _ipAddress = _ipAddr.ToString();
                         break;
                     }
                 }
-                return _hostName;
+                return _ipAddress;
             }
             catch
             {
@@ -347,13 +347,13 @@ namespace MultiLayerCorrectionFileOperate
             {
                 // Except with DataRowComparer compares column values, and it also removes
                 // duplicates, so the repeat count of each row of dtOne is compared with dtTwo's too.
-                var exceptRows1 = (from table in dtOne.AsEnumerable()
-                                   select table).Except(from table in dtTwo.AsEnumerable()
-                    select table, DataRowComparer.Default);
+                var exceptRows1 = (from row in dtOne.AsEnumerable()
+                                   select row).Except(from row in dtTwo.AsEnumerable()
+                    select row, DataRowComparer.Default);
 
-                var exceptRows2 = (from table in dtTwo.AsEnumerable()
-                                   select table).Except(from table in dtOne.AsEnumerable()
-                                                        select table, DataRowComparer.Default);
+                var exceptRows2 = (from row in dtTwo.AsEnumerable()
+                                   select row).Except(from row in dtOne.AsEnumerable()
+                                                        select row, DataRowComparer.Default);
 
                 var rowsTwo = dtTwo.AsEnumerable().ToLookup(row => row, DataRowComparer.Default);
                 bRet = (exceptRows1.Count() <= 0 && exceptRows2.Count() <= 0)
@@ -407,13 +407,13 @@ namespace MultiLayerCorrectionFileOperate
                 dtDelete = dtTwo.Clone();
                 try
                 {
-                    var exceptRows1 = (from table in dtOne.AsEnumerable()
-                                    select table).Except(from table in dtTwo.AsEnumerable()
-                                    select table, DataRowComparer.Default);
+                    var exceptRows1 = (from row in dtOne.AsEnumerable()
+                                    select row).Except(from row in dtTwo.AsEnumerable()
+                                    select row, DataRowComparer.Default);
 
-                    var exceptRows2 = (from table in dtTwo.AsEnumerable()
-                                    select table).Except(from table in dtOne.AsEnumerable()
-                                      select table, DataRowComparer.Default);
+                    var exceptRows2 = (from row in dtTwo.AsEnumerable()
+                                    select row).Except(from row in dtOne.AsEnumerable()
+                                      select row, DataRowComparer.Default);
 
                     if (exceptRows1.Count() <= 0 && exceptRows2.Count() <= 0) return true;
                     //处理删除
@@ -692,18 +692,18 @@ namespace MultiLayerCorrectionFileOperate
                         list.Add(startYearMonth.Substring(0, 4) + temp);
                     }
                     int nOtherYear = 0 ;
-                    string strOtherYearMoth = "";
+                    string strOtherYearMonth = "";
 
                     // Each full year strictly between start and end gets all twelve months.
                     for (int j = 1; j < nYearSpan; ++j)
                     {
                         nOtherYear = int.Parse(startYearMonth.Substring(0, 4)) + j;
-                        strOtherYearMoth = nOtherYear.ToString()+"01";
-                        list.Add(strOtherYearMoth);
+                        strOtherYearMonth = nOtherYear.ToString()+"01";
+                        list.Add(strOtherYearMonth);
                         for (int i = 1; i < 12; ++i)
                         {
-                            string temp = int.Parse(strOtherYearMoth.Substring(4)) + i < 10 ? (int.Parse(strOtherYearMoth.Substring(4)) + i).ToString().PadLeft(2, '0') : (int.Parse(strOtherYearMoth.Substring(4)) + i).ToString();
-                            list.Add(strOtherYearMoth.Substring(0, 4) + temp);
+                            string temp = int.Parse(strOtherYearMonth.Substring(4)) + i < 10 ? (int.Parse(strOtherYearMonth.Substring(4)) + i).ToString().PadLeft(2, '0') : (int.Parse(strOtherYearMonth.Substring(4)) + i).ToString();
+                            list.Add(strOtherYearMonth.Substring(0, 4) + temp);
                         }
                     }
                     int nSpecialYearMonthSpan = int.Parse(endYearMonth.Substring(4)) - 1;
@@ -810,17 +810,17 @@ namespace MultiLayerCorrectionFileOperate
             T model = new T();
             if (row != null)
             {
-                Type tr = model.GetType();
+                Type type = model.GetType();
                 for (int i = 0; i < row.Table.Columns.Count; i++)
                 {
-                    PropertyInfo tmpp = tr.GetProperty(row.Table.Columns[i].ColumnName.ToString());
-                    if (tmpp != null)
+                    PropertyInfo property = type.GetProperty(row.Table.Columns[i].ColumnName.ToString());
+                    if (property != null)
                     {
                         if (row[i] != DBNull.Value)
                         {
                             // Column values are set without conversion, so a column type that
                             // differs from the property type throws from SetValue.
-                            tmpp.SetValue(model, row[i], null);
+                            property.SetValue(model, row[i], null);
                         }
                     }
                 }
@@ -833,17 +833,17 @@ namespace MultiLayerCorrectionFileOperate
             T model = new T();
             if (row != null)
             {
-                Type tr = model.GetType();
+                Type type = model.GetType();
                 for (int i = 0; i < row.FieldCount; i++)
                 {
-                    PropertyInfo tmpp = tr.GetProperty(row.GetName(i));
-                    if (tmpp != null)
+                    PropertyInfo property = type.GetProperty(row.GetName(i));
+                    if (property != null)
                     {
                         if (row[i] != DBNull.Value)
                         {
                             // A string property takes the value's string form; any other takes the
                             // value as read, as in the DataRow overload above.
-                            tmpp.SetValue(model, tmpp.PropertyType == typeof(string) ? row[i].ToString() : row[i], null);
+                            property.SetValue(model, property.PropertyType == typeof(string) ? row[i].ToString() : row[i], null);
                         }
                     }
                 }
