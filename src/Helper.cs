@@ -502,7 +502,7 @@ namespace MultiLayerCorrectionFileOperate
                 {
                     if (list.Count != 0)
                     {
-                        str += Chr1(list.ToArray());
+                        str += ChrGbk(list.ToArray());
                         list.Clear();
                     }
 
@@ -516,7 +516,7 @@ namespace MultiLayerCorrectionFileOperate
             // Flushes a run of high bytes still pending at the end of the array.
             if (list.Count != 0)
             {
-                str += Chr1(list.ToArray());
+                str += ChrGbk(list.ToArray());
             }
             return str;
         }
@@ -530,10 +530,9 @@ namespace MultiLayerCorrectionFileOperate
         {
             if (asciiCode >= 0 && asciiCode <= 255)
             {
-                System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
+                ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 byte[] byteArray = new byte[] { (byte)asciiCode };
-                string strCharacter = asciiEncoding.GetString(byteArray);
-                return (strCharacter);
+                return asciiEncoding.GetString(byteArray);
             }
             throw new Exception("ASCII Code is not valid.");
         }
@@ -541,16 +540,14 @@ namespace MultiLayerCorrectionFileOperate
         /// <summary>
         /// 将编码转换成字符,解决中文问题
         /// </summary>
-        /// <param name="asciiCodeArray"></param>
+        /// <param name="gbkBytes"></param>
         /// <returns></returns>
-        private static string Chr1(byte[] asciiCodeArray)
+        private static string ChrGbk(byte[] gbkBytes)
         {
             // Encoding.GetEncoding("GBK") is built into .NET Framework; on platforms without the
             // code page it throws.
             Encoding encoding = Encoding.GetEncoding("GBK");
-            byte[] bytes = asciiCodeArray;
-            string strCharacter = encoding.GetString(bytes);
-            return strCharacter;
+            return encoding.GetString(gbkBytes);
         }
         /// <summary>
         /// 执行批处理
@@ -724,33 +721,27 @@ namespace MultiLayerCorrectionFileOperate
         {
             int i = 0;
             StringBuilder stringBuilder = new StringBuilder();
-            int num = 16;
             // Bytes are written in hex without zero padding, so 0x0A prints as "a". An empty array
             // throws on data[data.Length - 1].
             while (i < data.Length - 1)
             {
-                stringBuilder.Append(Convert.ToString(data[i++], num));
+                stringBuilder.Append(Convert.ToString(data[i++], 16));
                 stringBuilder.Append(' ');
             }
-            stringBuilder.Append(Convert.ToString(data[data.Length - 1], num));
-            string text = null;
-            text = stringBuilder.ToString();
-            Lx.CSharp.Common.Log.Log.LogInfo(text);
+            stringBuilder.Append(Convert.ToString(data[data.Length - 1], 16));
+            Log.LogInfo(stringBuilder.ToString());
         }
         public static void Print(byte[] data, Action<string> printFunction)
         {
             int i = 0;
             StringBuilder stringBuilder = new StringBuilder();
-            int num = 16;
             while (i < data.Length - 1)
             {
-                stringBuilder.Append(Convert.ToString(data[i++], num));
+                stringBuilder.Append(Convert.ToString(data[i++], 16));
                 stringBuilder.Append(' ');
             }
-            stringBuilder.Append(Convert.ToString(data[data.Length - 1], num));
-            string text = null;
-            text = stringBuilder.ToString();
-            printFunction(text);
+            stringBuilder.Append(Convert.ToString(data[data.Length - 1], 16));
+            printFunction(stringBuilder.ToString());
         }
         public static string GetIpString(uint ip)
         {
@@ -881,7 +872,6 @@ namespace MultiLayerCorrectionFileOperate
         public static IList<T> DataTableToList<T>(DataTable dt) where T : new()
         {
             IList<T> ts = new List<T>();
-            Type type = typeof(T);
             string tempName = "";
             foreach (DataRow dr in dt.Rows)
             {
@@ -910,7 +900,6 @@ namespace MultiLayerCorrectionFileOperate
         public static IList<object> DataTableToList2<T>(DataTable dt) where T : new()
         {
             IList<object> result = new List<object>();
-            Type type = typeof(T);
             string tempName = "";
             foreach (DataRow dr in dt.Rows)
             {
